@@ -126,14 +126,14 @@ namespace TSImageProcessor.Common
                 // Fractions are truncated, so 1000x750 with factor 0.15 gives 150x112.
                 var neww = (double)Target.Width * factor;
                 var newh = (double)Target.Height * factor;
-                geometry.Width = (int)neww;
-                geometry.Height = (int)newh;
+                geometry.Width = (uint)neww;
+                geometry.Height = (uint)newh;
             }
             if (adjustSize == AdjustWatermarkSize.NewSizes)
             {
                 // Explicit sizes are used as given, with no check that they are positive.
-                geometry.Width = new_width;
-                geometry.Height = new_height;
+                geometry.Width = (uint)new_width;
+                geometry.Height = (uint)new_height;
             }
             return geometry;
         }
@@ -161,8 +161,8 @@ namespace TSImageProcessor.Common
             var geometry = new MagickGeometry();
             var width = (double)Target.Width * factor;
             var height = (double)Target.Height * factor;
-            geometry.Width = (int)width;
-            geometry.Height = (int)height;
+            geometry.Width = (uint)width;
+            geometry.Height = (uint)height;
 
             return geometry;
         }
@@ -352,7 +352,7 @@ namespace TSImageProcessor.Common
             {
                 // Adaptive size comes only from image width. A width of 480 or less, or above
                 // 6000, matches no band and leaves the size at 0.
-                int value = img.Width;
+                int value = (int)img.Width;
                 if (value > 480 && value <= 680) fontSize = 40;
                 if (value > 680 && value <= 800) fontSize = 44;
                 // Sizes jump from 44 to 100 at the 800 pixel boundary, so a 900 pixel wide image
