@@ -20,7 +20,7 @@ namespace WinEnumerator.MFT
         public Enumerator(string volume, bool onlyFiles = true) {
             _volume = volume;
             _onlyFiles = onlyFiles;
-            _systemDrive = Path.GetPathRoot(Environment.SystemDirectory);
+            _systemDrive = Path.GetPathRoot(Environment.SystemDirectory) ?? string.Empty;
         }
 
         /// <summary>

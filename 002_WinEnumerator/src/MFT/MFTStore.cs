@@ -27,6 +27,8 @@ namespace WinEnumerator.MFT
                 columnDefs.Add(new SQLiteHelper.SQLiteColumn("file_name", SQLiteHelper.ColType.Text));
                 columnDefs.Add(new SQLiteHelper.SQLiteColumn("file_path", SQLiteHelper.ColType.Text));
                 columnDefs.Add(new SQLiteHelper.SQLiteColumn("file_size", SQLiteHelper.ColType.Integer));
+                columnDefs.Add(new SQLiteHelper.SQLiteColumn("file_created", SQLiteHelper.ColType.Text));
+                columnDefs.Add(new SQLiteHelper.SQLiteColumn("file_modified", SQLiteHelper.ColType.Text));
                 columnDefs.Add(new SQLiteHelper.SQLiteColumn("file_extension", SQLiteHelper.ColType.Text));
                 columnDefs.Add(new SQLiteHelper.SQLiteColumn("is_directory", SQLiteHelper.ColType.Integer));
                 columnDefs.Add(new SQLiteHelper.SQLiteColumn("is_hidden", SQLiteHelper.ColType.Integer));

@@ -145,6 +145,26 @@ namespace WinEnumerator.WinAPI
         [DllImport("kernel32", SetLastError = true)]
         public static extern bool FindClose(IntPtr hFindFile);
 
+        public const uint GENERIC_READ = 0x80000000;
+        public const uint FILE_SHARE_READ = 0x1;
+        public const uint FILE_SHARE_WRITE = 0x2;
+        public const uint OPEN_EXISTING = 3;
+        public const uint FSCTL_ENUM_USN_DATA = 0x000900b3;
+        public const uint FSCTL_QUERY_USN_JOURNAL = 0x000900f4;
+        public const int ERROR_HANDLE_EOF = 38;
+        public static readonly IntPtr INVALID_HANDLE_VALUE = new IntPtr(-1);
+
+        [DllImport("kernel32", CharSet = CharSet.Auto, SetLastError = true)]
+        public static extern IntPtr CreateFile(string lpFileName, uint dwDesiredAccess, uint dwShareMode,
+           IntPtr lpSecurityAttributes, uint dwCreationDisposition, uint dwFlagsAndAttributes, IntPtr hTemplateFile);
+
+        [DllImport("kernel32", SetLastError = true)]
+        public static extern bool DeviceIoControl(IntPtr hDevice, uint dwIoControlCode, IntPtr lpInBuffer, int nInBufferSize,
+           IntPtr lpOutBuffer, int nOutBufferSize, out int lpBytesReturned, IntPtr lpOverlapped);
+
+        [DllImport("kernel32", SetLastError = true)]
+        public static extern bool CloseHandle(IntPtr hObject);
+
         public class SafeSearchHandle : SafeHandleZeroOrMinusOneIsInvalid
         {
             /// <summary>
