@@ -62,10 +62,14 @@ namespace WinEnumerator.Extensions
                         subDirectories.Add(path);
                     }
                 }
-                else if (FileSystemName.MatchesSimpleExpression(param.FileSearchPattern, data.cFileName) && PassesFileRules(param, path, data))
+                else if (FileSystemName.MatchesSimpleExpression(param.FileSearchPattern, data.cFileName))
                 {
-                    enumerator.ItemFound(ToFileItem(path, data));
-                    baseCount++;
+                    FileItem item = ToFileItem(path, data);
+                    if (PassesFileRules(param, item, data.dwFileAttributes))
+                    {
+                        enumerator.ItemFound(item);
+                        baseCount++;
+                    }
                 }
             }
             enumerator.ReportProgress(new FileEnumerationProgressEventArgs() { FileCount = baseCount, Directory = dir });
@@ -76,33 +80,30 @@ namespace WinEnumerator.Extensions
             }
         }
 
-        private static bool PassesFileRules(EnumerationParameter param, string path, NativeWin32.WIN32_FIND_DATA data)
+        private static bool PassesFileRules(EnumerationParameter param, FileItem item, FileAttributes attributes)
         {
-            string extension = Path.GetExtension(data.cFileName);
             if ((param.SearchDefindFileTypes || param.FilterFileOnIncudedExtensions)
-                && !param.IncludedExtensions.Contains(extension, StringComparer.OrdinalIgnoreCase))
+                && !param.IncludedExtensions.Contains(item.Extension, StringComparer.OrdinalIgnoreCase))
             {
                 return false;
             }
-            if (param.FilterFileOnExcudedExtensions && param.ExcludedExtensions.Contains(extension, StringComparer.OrdinalIgnoreCase))
+            if (param.FilterFileOnExcudedExtensions && param.ExcludedExtensions.Contains(item.Extension, StringComparer.OrdinalIgnoreCase))
             {
                 return false;
             }
-            if (param.FilterFileOnSize && (data.Size < param.FileMinSize || data.Size > param.FileMaxSize))
+            if (param.FilterFileOnSize && (item.FileSize < param.FileMinSize || item.FileSize > param.FileMaxSize))
             {
                 return false;
             }
-            DateTime created = DateTime.FromFileTime(data.DateC);
-            if (param.FilterFileOnCreateDate && (created < param.FileMinDate || created > param.FileMaxDate))
+            if (param.FilterFileOnCreateDate && (item.CreationTime < param.FileMinDate || item.CreationTime > param.FileMaxDate))
             {
                 return false;
             }
-            var attributes = data.dwFileAttributes;
-            return !(param.IgnoreHiddenFile && attributes.HasFlag(FileAttributes.Hidden)
-                || param.IgnoreSystemFile && attributes.HasFlag(FileAttributes.System)
+            return !(param.IgnoreHiddenFile && item.IsHidden
+                || param.IgnoreSystemFile && item.IsSystem
                 || param.IgnoreTempFile && attributes.HasFlag(FileAttributes.Temporary)
-                || param.IgnoreZeroBytesFile && data.Size == 0
-                || param.IgnoreRecycleBinFile && path.Contains("$Recycle.Bin", StringComparison.OrdinalIgnoreCase));
+                || param.IgnoreZeroBytesFile && item.FileSize == 0
+                || param.IgnoreRecycleBinFile && item.FullPath.Contains("$Recycle.Bin", StringComparison.OrdinalIgnoreCase));
         }
 
         private static FileItem ToFileItem(string path, NativeWin32.WIN32_FIND_DATA data)
