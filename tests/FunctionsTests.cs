@@ -75,7 +75,7 @@ namespace Tests
 
         [Theory]
         [InlineData("Bold, Italic", FontStyleType.Italic, FontWeight.Bold)]
-        [InlineData("Bold Oblique", FontStyleType.Any, FontWeight.Bold)]
+        [InlineData("Bold Oblique", FontStyleType.Oblique, FontWeight.Bold)]
         [InlineData("Italic", FontStyleType.Italic, FontWeight.Regular)]
         [InlineData("bold", FontStyleType.Normal, FontWeight.Regular)]
         public void Fonts_StyleStringsSplitIntoStyleAndWeight(string style, FontStyleType expectedStyle, FontWeight expectedWeight)

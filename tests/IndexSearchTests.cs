@@ -83,7 +83,10 @@ namespace Tests
 
             var advance = Files("*");
             advance.IsAdvanceDBScan = true;
-            Assert.Equal(new[] { ".secret.txt", "empty.txt", "report.log", "report.txt" }, Search(advance));
+            Assert.Equal(new[] { ".secret.txt", "empty.txt", "notes.txt", "report.log", "report.txt" }, Search(advance));
+            advance.IgnoreHiddenFile = true;
+            advance.IgnoreSystemFile = true;
+            Assert.Equal(new[] { "empty.txt", "report.log", "report.txt" }, Search(advance));
         }
 
         [Fact]

@@ -227,9 +227,9 @@ namespace TSImageProcessor.Common
                     ret = FontStyleType.Oblique;
                     break;
                 case "Bold Oblique":
-                    // "Bold Oblique" gives style Any; its boldness comes from GetMagickFontWeight,
+                    // "Bold Oblique" gives style Oblique; its boldness comes from GetMagickFontWeight,
                     // which returns Bold for it.
-                    ret = FontStyleType.Any;
+                    ret = FontStyleType.Oblique;
                     break;
                 case "Italic":
                     ret = FontStyleType.Italic;

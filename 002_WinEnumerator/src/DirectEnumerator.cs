@@ -10,8 +10,7 @@ namespace WinEnumerator
     public class DirectEnumerator:IDirectoryEnumerator
     {
 		/// <summary>
-		/// Only StopEnumeration sets this and nothing clears it, so a stopped instance stays
-		/// stopped.
+		/// StopEnumeration sets this, and each Enumerate clears it when it starts.
 		/// </summary>
 		private bool _stopped;
 
@@ -46,6 +45,7 @@ namespace WinEnumerator
 		/// </summary>
 		public void Enumerate(EnumerationParameter param)
 		{
+			_stopped = false;
 			if (param.SearchDirectories)
 			{
 				EnumerateDirectoriesOnly(param);

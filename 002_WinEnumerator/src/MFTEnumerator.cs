@@ -44,6 +44,7 @@ namespace WinEnumerator
         /// </summary>
         public void Enumerate(EnumerationParameter param)
         {
+            _stopped = false;
             DbResult result = MFTStore.SearchFiles(param);
             if (result.Success)
             {

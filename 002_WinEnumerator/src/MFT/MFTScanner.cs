@@ -17,7 +17,7 @@ namespace WinEnumerator.MFT
         public event EventHandler OnMFTSScanStop;
 
 		/// <summary>
-		/// Rebuilds the store from every fixed and removable drive. OnMFTSScanStop always fires,
+		/// Rebuilds the store from every ready fixed and removable drive. OnMFTSScanStop always fires,
 		/// even when the scan failed.
 		/// </summary>
 		public void InitScan(bool debug = false)
@@ -38,7 +38,8 @@ namespace WinEnumerator.MFT
                 // finally.
                 MFTStore.Reset();
 
-				var drvs = DriveHelper.GetDrives(DriveType.Fixed, DriveType.Removable);
+				// A drive that is not ready, such as an empty card reader, has nothing to scan.
+				var drvs = DriveHelper.GetDrives(DriveType.Fixed, DriveType.Removable).Where(d => d.IsReady).ToArray();
                 driveCount = drvs.Count();
 
                 if (debug&&stopWatch!=null)
@@ -72,8 +73,9 @@ namespace WinEnumerator.MFT
                         DbResult result = MFTStore.Save(entryList);
                         entryList.Clear();
                         entryList = null;
-                        // Counts drives handed to Save, whatever its result.
-                        Interlocked.Increment(ref count);
+                        // Counts only drives that Save stored.
+                        if (result.Success)
+                            Interlocked.Increment(ref count);
                     }
                     if (debug && stopWatch != null)
                     {

@@ -159,19 +159,19 @@ namespace WinEnumerator.MFT
                 // match.
                 if (param.SearchDirectories && param.SearchFiles)
                 {
-                    sqlParam.Add("@IsSystem", param.IgnoreSystemFile);
-                    sqlParam.Add("@IsHidden", param.IgnoreHiddenFile);
+                    sqlParam.Add("@IgnoreSystem", param.IgnoreSystemFile);
+                    sqlParam.Add("@IgnoreHidden", param.IgnoreHiddenFile);
 
-                    SQLQuery += " (is_system = @IsSystem and is_hidden = @IsHidden)";
+                    SQLQuery += " ((@IgnoreSystem = 0 or is_system = 0) and (@IgnoreHidden = 0 or is_hidden = 0))";
                     IsFilterSet = true;
                 }
                 else
                 {
                     sqlParam.Add("@IsDirectory", param.SearchDirectories);
-                    sqlParam.Add("@IsSystem", param.IgnoreSystemFile);
-                    sqlParam.Add("@IsHidden", param.IgnoreHiddenFile);
+                    sqlParam.Add("@IgnoreSystem", param.IgnoreSystemFile);
+                    sqlParam.Add("@IgnoreHidden", param.IgnoreHiddenFile);
 
-                    SQLQuery += " (is_system = @IsSystem and is_hidden = @IsHidden and is_directory = @IsDirectory)";
+                    SQLQuery += " ((@IgnoreSystem = 0 or is_system = 0) and (@IgnoreHidden = 0 or is_hidden = 0) and is_directory = @IsDirectory)";
                     IsFilterSet = true;
                 }
             }
