@@ -116,18 +116,14 @@ namespace TSImageProcessor.Common
             var geometry = new MagickGeometry();
             if (adjustSize == AdjustWatermarkSize.NoChange)
             {
-                var width = Target.Width;
-                var height = Target.Height;
-                geometry.Width = width;
-                geometry.Height = height;
+                geometry.Width = Target.Width;
+                geometry.Height = Target.Height;
             }
             if (adjustSize == AdjustWatermarkSize.Adaptive)
             {
                 // Fractions are truncated, so 1000x750 with factor 0.15 gives 150x112.
-                var neww = (double)Target.Width * factor;
-                var newh = (double)Target.Height * factor;
-                geometry.Width = (uint)neww;
-                geometry.Height = (uint)newh;
+                geometry.Width = (uint)(Target.Width * factor);
+                geometry.Height = (uint)(Target.Height * factor);
             }
             if (adjustSize == AdjustWatermarkSize.NewSizes)
             {
@@ -144,10 +140,8 @@ namespace TSImageProcessor.Common
         public static MagickGeometry GetWatermarkImageSize(MagickImage Target, double factor)
         {
             var geometry = new MagickGeometry();
-            var width = Target.Width;
-            var height = Target.Height;
-            geometry.Width = width;
-            geometry.Height = height;
+            geometry.Width = Target.Width;
+            geometry.Height = Target.Height;
 
             return geometry;
         }
@@ -159,10 +153,8 @@ namespace TSImageProcessor.Common
         public static MagickGeometry GetWatermarkImageNewSize(MagickImage Target, double factor)
         {
             var geometry = new MagickGeometry();
-            var width = (double)Target.Width * factor;
-            var height = (double)Target.Height * factor;
-            geometry.Width = (uint)width;
-            geometry.Height = (uint)height;
+            geometry.Width = (uint)(Target.Width * factor);
+            geometry.Height = (uint)(Target.Height * factor);
 
             return geometry;
         }
