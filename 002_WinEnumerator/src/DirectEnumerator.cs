@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 
 using WinEnumerator.Extensions;
 using WinEnumerator.Events;
@@ -62,7 +61,6 @@ namespace WinEnumerator
 		}
 		private void EnumerateDirectoriesOnly(EnumerationParameter param)
 		{
-			List<DirectoryInfo> dirs = new List<DirectoryInfo>();
 			// Exclusion is an exact string match against the root path.
 			foreach (string dir in param.IncludedDirectories)
 			{
@@ -96,8 +94,8 @@ namespace WinEnumerator
 			int baseCount = 0;
 			while (dirs.Count > 0)
 			{
-				string file = dirs.Dequeue();
-				file.GetFiles(param,this,ref baseCount);
+				string dir = dirs.Dequeue();
+				dir.GetFiles(param,this,ref baseCount);
 
                 if (_stopped)
                 {
