@@ -10,26 +10,22 @@ namespace WinEnumerator.Helper
         /// </summary>
         public static DriveInfo[] GetDrives(params DriveType[] types)
         {
-            var allDrives = GetAllDrives();
-            return allDrives.Where(x => types.Any(z => z == x.DriveType)).ToArray();
+            return GetAllDrives().Where(x => types.Any(z => z == x.DriveType)).ToArray();
         }
 
         public static DriveInfo[] GetAllNetworkDrives()
         {
-            var allDrives = GetAllDrives();
-            return allDrives.Where(x => x.DriveType == DriveType.Network).ToArray();
+            return GetAllDrives().Where(x => x.DriveType == DriveType.Network).ToArray();
         }
 
         public static DriveInfo[] GetAllFixedDrives()
         {
-            var allDrives = GetAllDrives();
-            return allDrives.Where(x => x.DriveType == DriveType.Fixed).ToArray();
+            return GetAllDrives().Where(x => x.DriveType == DriveType.Fixed).ToArray();
         }
 
         public static DriveInfo[] GetAllUSBDrives()
         {
-            var allDrives = GetAllDrives();
-            return allDrives.Where(x => x.DriveType == DriveType.Removable).ToArray();
+            return GetAllDrives().Where(x => x.DriveType == DriveType.Removable).ToArray();
         }
       
         /// <summary>
@@ -38,9 +34,7 @@ namespace WinEnumerator.Helper
         /// </summary>
         private static IQueryable<DriveInfo> GetAllDrives()
         {
-            DriveInfo[] infos = DriveInfo.GetDrives();
-            IQueryable<DriveInfo> result = infos.AsQueryable();
-            return result;
+            return DriveInfo.GetDrives().AsQueryable();
         }
     }
 }
