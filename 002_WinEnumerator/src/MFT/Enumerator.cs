@@ -69,14 +69,14 @@ namespace WinEnumerator.MFT
                 // The volume is pushed last so it comes out first. Stack.ToArray returns items
                 // top-first, so the join gives root-to-leaf order, e.g. "C:\dir\file.txt".
                 stack.Push(_volume);
-                string fn = String.Join("\\", stack.ToArray());
+                string path = String.Join("\\", stack.ToArray());
                 // Paths over 259 characters are skipped, which keeps each path plus its terminator
                 // within 260.
-                if (fn.Length > 259 || CheckIfRistricted(fn, _volume, item.IsFolder)) continue;
+                if (path.Length > 259 || CheckIfRestricted(path, _volume, item.IsFolder)) continue;
                 // Pop returns the volume, because it was the last item pushed.
                 yield return new FileEntry(
                     stack.Pop(),
-                    fn,
+                    path,
                     item.FileName,
                     item.Extension,
                     item.IsFolder,
@@ -89,7 +89,7 @@ namespace WinEnumerator.MFT
 
         }
 
-        private bool CheckIfRistricted(string entry, string currentDrive, bool isFolder) {
+        private bool CheckIfRestricted(string entry, string currentDrive, bool isFolder) {
             // The system root loses its backslash ("C:\" becomes "C:") so it can match a volume
             // given as "C:". The prefix checks ignore case.
             if (
