@@ -39,8 +39,8 @@ namespace WinEnumerator.MFT
                 MFTStore.Reset();
 
 				// A drive that is not ready, such as an empty card reader, has nothing to scan.
-				var drvs = DriveHelper.GetDrives(DriveType.Fixed, DriveType.Removable).Where(d => d.IsReady).ToArray();
-                driveCount = drvs.Count();
+				var drives = DriveHelper.GetDrives(DriveType.Fixed, DriveType.Removable).Where(d => d.IsReady).ToArray();
+                driveCount = drives.Count();
 
                 if (debug&&stopWatch!=null)
                 {
@@ -48,7 +48,7 @@ namespace WinEnumerator.MFT
                 }
 
                 // Drives are scanned in parallel, so count is raised with Interlocked.
-                Parallel.ForEach(drvs, drive => {
+                Parallel.ForEach(drives, drive => {
                 
                     if (debug && stopWatch != null)
                     {
@@ -82,10 +82,10 @@ namespace WinEnumerator.MFT
                         Debug.WriteLine("MFT DB insert of {1} ended at {0} seconds", stopWatch.Elapsed.TotalSeconds,drive);
                     }
                 });
-                drvs = null;
+                drives = null;
 
 			}
-            catch (Exception ex) {
+            catch (Exception) {
                 
             }
             finally
@@ -108,7 +108,7 @@ namespace WinEnumerator.MFT
         /// <summary>
         /// Converts entries, dropping any that throw, and clears the caller's list.
         /// </summary>
-        private List<Dictionary<string,object>> processListNew(List<FileEntry> entries,string driveName,bool debug, Stopwatch stopWatch)
+        private List<Dictionary<string,object>> ProcessList(List<FileEntry> entries,string driveName,bool debug, Stopwatch stopWatch)
         { 
         
             List<Dictionary<string, object>> fileList = new List<Dictionary<string, object>>();
@@ -116,9 +116,9 @@ namespace WinEnumerator.MFT
             {
                 try
                 {
-                    fileList.Add(GetProcessedDiectionary(entries[i]));
+                    fileList.Add(GetProcessedDictionary(entries[i]));
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
 
                 }
@@ -133,7 +133,7 @@ namespace WinEnumerator.MFT
         /// Keys are the column names MFTEnumerator reads back. Booleans are stored as 1 or 0 and
         /// read back with Convert.ToBoolean.
         /// </summary>
-        private Dictionary<string,object> GetProcessedDiectionary(FileEntry entry)
+        private Dictionary<string,object> GetProcessedDictionary(FileEntry entry)
         {
             Dictionary<string, object> dict = new Dictionary<string, object>();
             dict.Add("file_drive", entry.Drive);
@@ -189,12 +189,12 @@ namespace WinEnumerator.MFT
                 }
                 for (int i = 0; i < entries.Count; i++)
                 {
-                        fileList.Add(GetProcessedDiectionary(entries[i]));
+                        fileList.Add(GetProcessedDictionary(entries[i]));
                 }
                 entries.Clear();
                 entries = null;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
 
             }
