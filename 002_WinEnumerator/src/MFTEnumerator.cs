@@ -67,18 +67,18 @@ namespace WinEnumerator
                         // reported.
                         try
                         {
-                            FileSystemInfo info = new FileInfo(item.FullPath);
+                            FileInfo info = new FileInfo(item.FullPath);
                             item.CreationTime = info.CreationTime;
                             item.ModificationTime = info.LastWriteTime;
-                            item.IsHidden = ((System.IO.FileAttributes)info.Attributes).HasFlag(FileAttributes.Hidden);
-                            item.IsSystem = ((System.IO.FileAttributes)info.Attributes).HasFlag(FileAttributes.System);
+                            item.IsHidden = info.Attributes.HasFlag(FileAttributes.Hidden);
+                            item.IsSystem = info.Attributes.HasFlag(FileAttributes.System);
                             // FileInfo.Length throws for a directory, so folders keep size 0.
                             if (!item.IsFolder)
                             {
-                                item.FileSize = (info as FileInfo).Length;
+                                item.FileSize = info.Length;
                             }
                         }
-                        catch (Exception ex)
+                        catch (Exception)
                         {
 
                         }
