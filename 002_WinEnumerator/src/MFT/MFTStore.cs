@@ -242,9 +242,7 @@ namespace WinEnumerator.MFT
             if (!IsFilterSet)
                 SQLQuery = "Select * from MFTScanData";
 
-            DbResult result = DBManager.Select(SQLQuery, sqlParam);
-
-            return result;
+            return DBManager.Select(SQLQuery, sqlParam);
         }
 
     }
