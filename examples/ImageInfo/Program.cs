@@ -5,7 +5,7 @@ using TSImageProcessor.Common;
 namespace ImageInfo
 {
     /// <summary>
-    /// Prints what each Functions job gives for the image named on the command line.
+    /// Prints what each Functions helper gives for the image named on the command line.
     /// </summary>
     public static class Program
     {
